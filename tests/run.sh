@@ -11,6 +11,15 @@ run() { out=$(cd "$work" && MONO_IOMAP=all mono errorChecker.exe "$@" 2>&1); rc=
 has() { grep -qF -- "$1" <<< "$out"; }
 # t NAME CONDITION: records a pass or a failure by name
 t() { if eval "$2"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL: $1"; echo "$out"; fi; }
+freeport() { python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
+
+# The website stand-in, reached as the proxy, for the whole run
+port=$(freeport)
+python3 stubs/website.py $port 2> /dev/null &
+trap "kill $!" EXIT
+export http_proxy=http://127.0.0.1:$port
+for i in $(seq 50); do (exec 3<> /dev/tcp/127.0.0.1/$port) 2> /dev/null && break; sleep 0.1; done
+served=stubs/www/includes/errorpage/errorChecker.txt
 
 run
 t "no argument prints the usage" '[ $rc = 1 ] && has "Error: no logfile specified" && has "Usage of errorChecker"'
@@ -19,6 +28,21 @@ t "missing log" '[ $rc = 1 ] && has "Error reading log file"'
 : > "$work/empty.log"
 run empty.log
 t "empty log" '[ $rc = 1 ] && has "Error reading log file"'
+
+# Rule list download
+echo "Compile started" > "$work/clean.log"
+run clean.log
+t "missing rule list is downloaded" 'has "Download finished" && has "Reading 5 errors"'
+cp $served "$work/errorData.txt"
+touch -d "8 days ago" "$work/errorData.txt"
+run clean.log
+t "week-old rule list is downloaded again" 'has "Download finished"'
+rm -f "$work/errorData.txt"
+http_proxy=http://127.0.0.1:$(freeport) run clean.log
+t "unreachable website" '[ $rc = 1 ] && has "An error occurred while downloading file"'
+echo "five" > "$work/errorData.txt"
+run clean.log
+t "corrupt rule list is deleted" '[ $rc = 1 ] && has "file possibly corrupt; deleted" && [ ! -e "$work/errorData.txt" ]'
 
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
