@@ -32,7 +32,7 @@ t "empty log" '[ $rc = 1 ] && has "Error reading log file"'
 # Rule list download
 echo "Compile started" > "$work/clean.log"
 run clean.log
-t "missing rule list is downloaded" 'has "Download finished" && has "Reading 5 errors"'
+t "missing rule list is downloaded" 'has "Download finished" && cmp -s $served "$work/errorData.txt"'
 cp $served "$work/errorData.txt"
 touch -d "8 days ago" "$work/errorData.txt"
 run clean.log
@@ -43,6 +43,20 @@ t "unreachable website" '[ $rc = 1 ] && has "An error occurred while downloading
 echo "five" > "$work/errorData.txt"
 run clean.log
 t "corrupt rule list is deleted" '[ $rc = 1 ] && has "file possibly corrupt; deleted" && [ ! -e "$work/errorData.txt" ]'
+
+# Check: a line for each kind of rule
+printf 'Compile started\nBrush 42: WARNING, microbrush\nMaterial not found!: DEV/DEV_WALL01\nMAX_MAP_BRUSHES\n**** leaked ****\nNo vis information, direct lighting only\n' > "$work/mymap.log"
+run mymap.log
+report="$work/mymap.htm"
+t "check counts and reports each match" '[ $rc = 1 ] && has "Found: 1 errors, 2 warnings, 2 notices" &&
+	grep -q "1 errors, 2 warnings, 2 notices" "$report" && grep -q "<title>mymap" "$report" &&
+	[ $(grep -o "class=\"error_href\"" "$report" | wc -l) = 5 ] && grep -q "The material DEV/DEV_WALL01 is" "$report"'
+echo old > "$work/clean.htm"
+run clean.log
+t "no match writes no report" '[ $rc = 0 ] && [ ! -e "$work/clean.htm" ]'
+cp "$work/clean.log" "$work/my map.log"
+run "my map.log"
+t "map name with a space is an error" 'has "Found: 1 errors, 0 warnings, 0 notices" && grep -q "Your mapname ( my map.vmf )" "$work/my map.htm"'
 
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
