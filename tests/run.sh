@@ -58,5 +58,9 @@ cp "$work/clean.log" "$work/my map.log"
 run "my map.log"
 t "map name with a space is an error" 'has "Found: 1 errors, 0 warnings, 0 notices" && grep -q "Your mapname ( my map.vmf )" "$work/my map.htm"'
 
+# Launch: $(...) in run waits for the game too, as it holds the output open until it ends
+run clean.log -launch "$PWD/stubs/game.sh" -game "my mod" +map test
+t "launch starts the game with its parameters" '[ $rc = 0 ] && has "[-game] [my mod] [+map] [test]"'
+
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
