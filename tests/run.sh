@@ -16,7 +16,7 @@ freeport() { python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1"
 # The website stand-in, reached as the proxy, for the whole run
 port=$(freeport)
 python3 stubs/website.py $port 2> /dev/null &
-trap "kill $!" EXIT
+trap "kill $!; rm -rf \"$work\"" EXIT
 export http_proxy=http://127.0.0.1:$port
 for i in $(seq 50); do (exec 3<> /dev/tcp/127.0.0.1/$port) 2> /dev/null && break; sleep 0.1; done
 served=stubs/www/includes/errorpage/errorChecker.txt
