@@ -148,7 +148,7 @@ namespace errorChecker
 								break;
 							case '3':
 								// Compile error!
-								warningCount += matches.Count;
+								errorCount += matches.Count;
 								break;
 							default:
 								// Generic error
@@ -227,7 +227,7 @@ namespace errorChecker
 			Console.WriteLine("Found: {0} errors, {1} warnings, {2} notices", errorCount, warningCount, notesCount);
 			try
 			{
-				mapLog = mapLog.Substring(0, mapLog.LastIndexOf(".") + 1) + "htm";
+				mapLog = Path.ChangeExtension(mapLog, "htm");
 				Console.WriteLine("Writing: {0}", mapLog);
 				if (File.Exists(mapLog)) File.Delete(mapLog);
 
@@ -298,7 +298,7 @@ namespace errorChecker
 			Console.WriteLine("Downloading error data...");
 			try
 			{
-				HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://www.mapping-community.example/includes/errorpage/errorChecker.txt");
+				HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://www.mapping-community.example/includes/errorpage/errorChecker.txt");
 				resp = (HttpWebResponse)req.GetResponse();
 			}
 			catch (Exception ex)
@@ -341,11 +341,12 @@ namespace errorChecker
 				try
 				{
 					WebClient b = new WebClient();
-					b.DownloadFile("http://www.mapping-community.example/includes/errorpage/errorChecker.txt", startupPath + "\\errorData.txt");
+					b.DownloadFile("https://www.mapping-community.example/includes/errorpage/errorChecker.txt", startupPath + "\\errorData.txt");
 				}
 				catch (Exception _ex)
 				{
 					Console.WriteLine("\r\nCan't download errordata: \r\n" + _ex.Message);
+					resp.Close();
 					return false;
 				}
 

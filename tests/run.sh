@@ -13,9 +13,14 @@ has() { grep -qF -- "$1" <<< "$out"; }
 t() { if eval "$2"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL: $1"; echo "$out"; fi; }
 freeport() { python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
 
-# The website stand-in, reached as the proxy, for the whole run
+# The website stand-in, reached as the proxy, for the whole run, with a certificate that Mono trusts for this run alone
+openssl req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=www.mapping-community.example -addext subjectAltName=DNS:www.mapping-community.example \
+	-keyout "$work/site.pem" -out "$work/cert.pem" 2> /dev/null
+cat "$work/cert.pem" >> "$work/site.pem"
+export XDG_CONFIG_HOME="$work/config"
+cert-sync --user "$work/cert.pem" > /dev/null
 port=$(freeport)
-python3 stubs/website.py $port 2> /dev/null &
+python3 stubs/website.py $port "$work/site.pem" 2> "$work/website.log" &
 trap "kill $!; rm -rf \"$work\"" EXIT
 export http_proxy=http://127.0.0.1:$port
 for i in $(seq 50); do (exec 3<> /dev/tcp/127.0.0.1/$port) 2> /dev/null && break; sleep 0.1; done
@@ -32,7 +37,8 @@ t "empty log" '[ $rc = 1 ] && has "Error reading log file"'
 # Rule list download
 echo "Compile started" > "$work/clean.log"
 run clean.log
-t "missing rule list is downloaded" 'has "Download finished" && cmp -s $served "$work/errorData.txt"'
+t "missing rule list is downloaded over https" 'has "Download finished" && cmp -s $served "$work/errorData.txt" &&
+	grep -q "CONNECT www.mapping-community.example:443" "$work/website.log"'
 cp $served "$work/errorData.txt"
 touch -d "8 days ago" "$work/errorData.txt"
 run clean.log
@@ -48,8 +54,8 @@ t "corrupt rule list is deleted" '[ $rc = 1 ] && has "file possibly corrupt; del
 printf 'Compile started\nBrush 42: WARNING, microbrush\nMaterial not found!: DEV/DEV_WALL01\nMAX_MAP_BRUSHES\n**** leaked ****\nNo vis information, direct lighting only\n' > "$work/mymap.log"
 run mymap.log
 report="$work/mymap.htm"
-t "check counts and reports each match" '[ $rc = 1 ] && has "Found: 1 errors, 2 warnings, 2 notices" &&
-	grep -q "1 errors, 2 warnings, 2 notices" "$report" && grep -q "<title>mymap" "$report" &&
+t "check counts and reports each match" '[ $rc = 1 ] && has "Found: 2 errors, 1 warnings, 2 notices" &&
+	grep -q "2 errors, 1 warnings, 2 notices" "$report" && grep -q "<title>mymap" "$report" &&
 	[ $(grep -o "class=\"error_href\"" "$report" | wc -l) = 5 ] && grep -q "The material DEV/DEV_WALL01 is" "$report"'
 echo old > "$work/clean.htm"
 run clean.log
