@@ -30,7 +30,7 @@ namespace errorChecker
 		/// <returns>Exit code, 0 - ok, 1 - error</returns>
 		public static int mainF(string[] args)
 		{
-			string logfile = Application.StartupPath + @"\errorData.txt";
+			string errorDataPath = Application.StartupPath + @"\errorData.txt";
 			string mapLog = "";
 			string par = "";
 			bool launch = false;
@@ -97,10 +97,10 @@ namespace errorChecker
 
 
 			// Download data file?
-			if (!File.Exists(logfile)
-				| (DateTime.Compare(File.GetCreationTime(logfile).AddDays(7), DateTime.Now) < 0)) // File more than one week old?
+			if (!File.Exists(errorDataPath)
+				| (DateTime.Compare(File.GetCreationTime(errorDataPath).AddDays(7), DateTime.Now) < 0)) // File more than one week old?
 			{
-				if (!downloadErrorList() & !File.Exists(logfile))
+				if (!downloadErrorList() & !File.Exists(errorDataPath))
 				{
 					return 1;
 				}
@@ -116,7 +116,7 @@ namespace errorChecker
 			errorList = new Dictionary<string, string>();
 			try
 			{
-				errorDataFile = File.ReadAllLines(logfile);
+				errorDataFile = File.ReadAllLines(errorDataPath);
 				Console.WriteLine("Reading {0} errors from errorData.txt", errorDataFile[0]);
 				if (!int.TryParse(errorDataFile[0], out maxErrors))
 				{
@@ -216,7 +216,7 @@ namespace errorChecker
 			}
 			catch (Exception ex)
 			{
-				File.Delete(logfile);
+				File.Delete(errorDataPath);
 				Console.WriteLine("Error while parsing errorData.txt, file possibly corrupt; deleted");
 				Console.WriteLine("Please try again");
 				return 1;
