@@ -39,7 +39,6 @@ namespace errorChecker
 			StreamReader srAss;
 			string mapContents;
 			string[] errorDataFile;
-			Match m;
 			string errorDesc;
 			int maxErrors;
 			int errorCount, warningCount, notesCount;
@@ -157,13 +156,12 @@ namespace errorChecker
 						}
 
 						// add to HTML, if not duplicate
-						foreach (Match _m in matches)
+						foreach (Match m in matches)
 						{
-							m = _m;
 							if ((m.Success) & !errorList.ContainsKey(m.Value))
 							{
 								errorDesc = errorDataFile[j + 1];
-								for (int l = 1, loopTo = m.Groups.Count; l <= loopTo; l++)
+								for (int l = 1; l <= m.Groups.Count; l++)
 									errorDesc = errorDesc.Replace("[sub:" + Conversions.ToString(l) + "]", m.Groups[l].Value);
 								errorList.Add(m.Value, "<a class=\"error_href\" href=\"#\" onclick=\"return toggleError(this)\">" + m.Value + "</a>" + errorDesc);
 							}
@@ -316,7 +314,6 @@ namespace errorChecker
 				int read;
 				do
 				{
-					read = 0;
 					byte[] buf = new byte[1024];
 					read = resp.GetResponseStream().Read(buf, 0, 1024);
 					Console.CursorLeft = 13;
