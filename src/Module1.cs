@@ -212,7 +212,7 @@ namespace errorChecker
 				HTML = HTML.Replace("__errors__", errors);
 
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				File.Delete(errorDataPath);
 				Console.WriteLine("Error while parsing errorData.txt, file possibly corrupt; deleted");
@@ -299,7 +299,7 @@ namespace errorChecker
 				HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://www.mapping-community.example/includes/errorpage/errorChecker.txt");
 				resp = (HttpWebResponse)req.GetResponse();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				Console.WriteLine("An error occurred while downloading file. Possible causes:" + "\r\n" + "1) File doesn't exist" + "\r\n" + "2) Remote server error");
 				return false;
@@ -332,7 +332,7 @@ namespace errorChecker
 				fs.Write(errorDataContents.ToArray(), 0, errorDataContents.Count);
 				fs.Close();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				Console.WriteLine("Multi-Block download not supported; trying downloading in one block instead");
 				try
@@ -340,9 +340,9 @@ namespace errorChecker
 					WebClient b = new WebClient();
 					b.DownloadFile("https://www.mapping-community.example/includes/errorpage/errorChecker.txt", startupPath + "\\errorData.txt");
 				}
-				catch (Exception _ex)
+				catch (Exception ex)
 				{
-					Console.WriteLine("\r\nCan't download errordata: \r\n" + _ex.Message);
+					Console.WriteLine("\r\nCan't download errordata: \r\n" + ex.Message);
 					resp.Close();
 					return false;
 				}
