@@ -337,8 +337,8 @@ namespace errorChecker
 				Console.WriteLine("Multi-Block download not supported; trying downloading in one block instead");
 				try
 				{
-					WebClient b = new WebClient();
-					b.DownloadFile("https://www.mapping-community.example/includes/errorpage/errorChecker.txt", startupPath + "\\errorData.txt");
+					WebClient client = new WebClient();
+					client.DownloadFile("https://www.mapping-community.example/includes/errorpage/errorChecker.txt", startupPath + "\\errorData.txt");
 				}
 				catch (Exception ex)
 				{
