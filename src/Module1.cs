@@ -315,7 +315,7 @@ namespace errorChecker
 				do
 				{
 					byte[] buf = new byte[1024];
-					read = resp.GetResponseStream().Read(buf, 0, 1024);
+					read = resp.GetResponseStream().Read(buf, 0, buf.Length);
 					Console.CursorLeft = 13;
 					Console.Write(Conversions.ToString(errorDataContents.Count) + " bytes of " + Conversions.ToString(len));
 					for (int k = 0; k < read; k++)
