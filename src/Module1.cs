@@ -50,7 +50,7 @@ namespace errorChecker
 			// Process command line parametres
 			for (i = 1; i <= args.Length - 1; i++)
 			{
-				if ((args[i] == "-launch"))
+				if (args[i] == "-launch")
 				{
 					launch = true;
 				}
@@ -82,7 +82,7 @@ namespace errorChecker
 			try
 			{
 				Console.WriteLine("Reading: " + mapLog);
-				mapContents = System.IO.File.ReadAllText(mapLog);
+				mapContents = File.ReadAllText(mapLog);
 				if (mapContents.Length == 0)
 				{
 					throw new Exception("File is empty!");
@@ -306,7 +306,7 @@ namespace errorChecker
 			}
 			len = resp.ContentLength;
 			FileStream fs = null;
-			errorDataContents = new System.Collections.Generic.List<byte>();
+			errorDataContents = new List<byte>();
 
 			try
 			{
